@@ -13,16 +13,18 @@ using Xunit;
 /// <summary>
 /// Each test loads the example's scenes and plays them through the gamepad; J1 and J18 run in each boot.
 /// </summary>
-public class GameTests
+public class GameTests : IDisposable
 {
     static MainManager Manager => MainManager.Instance;
     readonly string m_Board;
 
     public GameTests()
     {
-        Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
+        Application.persistentDataPath = Directory.CreateTempSubdirectory("game").FullName;
         m_Board = Path.Combine(Application.persistentDataPath, "leaderboards.json");
     }
+
+    public void Dispose() => Directory.Delete(Path.GetDirectoryName(m_Board), true);
 
     static string Run(string name, int time) => $"{{\"name\":\"{name}\",\"time\":{time}}}";
     static Piece Piece(int index) => Manager.mainHouse.pieces[index];
