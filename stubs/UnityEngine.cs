@@ -351,12 +351,13 @@ namespace UnityEngine
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore)
         {
             if (ignore)
-                s_Ignored.Add((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
+                s_Ignored.Add(Pair(layer1, layer2));
             else
-                s_Ignored.Remove((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
+                s_Ignored.Remove(Pair(layer1, layer2));
         }
 
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => s_Ignored.Contains((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => s_Ignored.Contains(Pair(layer1, layer2));
+        static (int, int) Pair(int layer1, int layer2) => (Math.Min(layer1, layer2), Math.Max(layer1, layer2));
 
         public static bool CheckSphere(Vector3 position, float radius, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
         {
