@@ -29,7 +29,7 @@ public class FollowTransform : MonoBehaviour
         {
             // Subtracting keeps any overshoot, so sampling stays on a steady delay interval.
             internalDelay -= delay;
-            targetPos = m_Target.position;
+            targetPos = m_Target.position + m_Offset;
         }
 
         transform.position = Vector3.MoveTowards(transform.position, targetPos, Time.deltaTime * UnityEngine.Random.Range(minSpeed, speed));

@@ -352,6 +352,8 @@ public class GameTests : IDisposable
         MoveTo(player, 15, 4);
         MainScene.Wait(1);
         Assert.InRange((player.m_Follower.position - new Vector3(5, 1, 4)).magnitude, 0.51f, 1.05f);
+        MainScene.Wait(25);
+        Assert.Equal(new Vector3(15, 1, 3), player.m_Follower.position);
     }
 
     [Theory]
