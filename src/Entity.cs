@@ -150,13 +150,11 @@ public class Entity : MonoBehaviour
 		desiredMove = input.x * m_MoveSpace.right + input.y * m_MoveSpace.forward;
 		desiredMove.y = 0;
 
-		// Forward dot feeds the "Velocity Z" parameter and right dot feeds "Velocity X"; the
-		// variable names are swapped but the mapping is correct.
-		float velX = Vector3.Dot(transform.forward, desiredMove) * animSpeed;
-		float velZ = Vector3.Dot(transform.right, desiredMove) * animSpeed;
+		float velZ = Vector3.Dot(transform.forward, desiredMove) * animSpeed;
+		float velX = Vector3.Dot(transform.right, desiredMove) * animSpeed;
 
-		m_Animator.SetFloat("Velocity Z", velX, 0.1f, Time.deltaTime);
-		m_Animator.SetFloat("Velocity X", velZ, 0.1f, Time.deltaTime);
+		m_Animator.SetFloat("Velocity Z", velZ, 0.1f, Time.deltaTime);
+		m_Animator.SetFloat("Velocity X", velX, 0.1f, Time.deltaTime);
 
 		if (sqrMag > moveThreshold)
 		{
