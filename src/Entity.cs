@@ -141,7 +141,7 @@ public class Entity : MonoBehaviour
 
 	public void MoveAndRotate(Vector2 input)
 	{
-		float sqrMag = new Vector2(input.x, input.y).sqrMagnitude;
+		float sqrMag = input.sqrMagnitude;
 
 		// Backward input is halved, so walking backwards runs at half speed.
 		if (input.y < 0f)

@@ -32,6 +32,6 @@ public class FollowTransform : MonoBehaviour
             targetPos = m_Target.position + m_Offset;
         }
 
-        transform.position = Vector3.MoveTowards(transform.position, targetPos, Time.deltaTime * UnityEngine.Random.Range(minSpeed, speed));
+        transform.position = Vector3.MoveTowards(transform.position, targetPos, Time.deltaTime * Random.Range(minSpeed, speed));
     }
 }
